@@ -123,9 +123,9 @@ namespace ServoScribePlayer
                         for (int i = 0; i < size; i++)
                         {
                             line = file.ReadLine();
-                            // Timing values are also parsed as Int16, so a byte offset above 32767
-                            // in the file throws.
-                            WaveTime0.Add(Convert.ToInt16(line)); // loops will be identical in size
+                            // Timing values are byte offsets into the wave data, so they are
+                            // parsed as Int32.
+                            WaveTime0.Add(Convert.ToInt32(line)); // loops will be identical in size
                         }
 
                         // Read header for servo 0
