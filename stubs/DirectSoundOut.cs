@@ -50,8 +50,7 @@ namespace NAudio.Wave
         public void Stop()
         {
             stopping = true;
-            if (thread != null && thread != Thread.CurrentThread)
-                thread.Join();
+            thread?.Join();
             thread = null;
             PlaybackState = PlaybackState.Stopped;
         }
