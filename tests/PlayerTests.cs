@@ -42,17 +42,11 @@ namespace ServoScribePlayer.Tests
             string serial = null;
             OnSta(() =>
             {
-                var timer = new System.Windows.Forms.Timer { Interval = 100 };
-                timer.Tick += (s, e) =>
+                Answer(null, player =>
                 {
-                    ServoscribePlayer player = Application.OpenForms.OfType<ServoscribePlayer>().FirstOrDefault();
-                    if (player == null)
-                        return;
-                    timer.Dispose();
                     serial = Field<TextBox>(player, "SerialNumtextBox").Text;
-                    Click(player, "ExitBtn");
-                };
-                timer.Start();
+                    Click((ServoscribePlayer)player, "ExitBtn");
+                });
                 typeof(ServoscribePlayer).Assembly.EntryPoint.Invoke(null, null);
             });
             Assert.Equal(Serial, serial);
@@ -61,7 +55,7 @@ namespace ServoScribePlayer.Tests
         [Fact]
         public void Track1_LoadsTheChosenTrack()
         {
-            string track = MakeTrack("show.wav", new[] { 5000, 6000, 7000 }, new[] { 4000 });
+            string track = ShowTrack();
             WithPlayer(player =>
             {
                 LoadTrack(player, track);
@@ -86,7 +80,7 @@ namespace ServoScribePlayer.Tests
         [Fact]
         public void TestPlay1_SendsEachKeyframeOnceTheAudioHasPassedIt()
         {
-            string track = MakeTrack("show.wav", new[] { 5000, 6000, 7000 }, new[] { 4000 });
+            string track = ShowTrack();
             WithPlayer(player =>
             {
                 LoadTrack(player, track);
@@ -122,7 +116,7 @@ namespace ServoScribePlayer.Tests
         [Fact]
         public void Loop1_SendsTheFirstKeyframeAgainAfterTheLast()
         {
-            string track = MakeTrack("show.wav", new[] { 5000, 6000, 7000 }, new[] { 4000 });
+            string track = ShowTrack();
             WithPlayer(player =>
             {
                 LoadTrack(player, track);
@@ -137,7 +131,7 @@ namespace ServoScribePlayer.Tests
         [Fact]
         public void Stop1_HaltsAndRewindsSoTheNextPlayStartsFromTheTop()
         {
-            string track = MakeTrack("show.wav", new[] { 5000, 6000, 7000 }, new[] { 4000 });
+            string track = ShowTrack();
             WithPlayer(player =>
             {
                 LoadTrack(player, track);
@@ -156,7 +150,7 @@ namespace ServoScribePlayer.Tests
         [Fact]
         public void Exit_DisconnectsReleasesTheAudioAndCloses()
         {
-            string track = MakeTrack("show.wav", new[] { 5000, 6000, 7000 }, new[] { 4000 });
+            string track = ShowTrack();
             WithPlayer(player =>
             {
                 var log = new List<string>();
@@ -240,7 +234,8 @@ namespace ServoScribePlayer.Tests
         static IEnumerable<Control> All(Control parent) =>
             parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
 
-        // Answers the next modal dialog (file dialog or message box) once it is open.
+        // Answers the next form other than the player (file dialog or message box) once it is open;
+        // with no player given, the first form.
         static void Answer(Form player, Action<Form> answer)
         {
             var timer = new System.Windows.Forms.Timer { Interval = 100 };
@@ -264,6 +259,9 @@ namespace ServoScribePlayer.Tests
             });
             Click(player, "Track1Btn");
         }
+
+        // The track behind Pass.
+        static string ShowTrack() => MakeTrack("show.wav", new[] { 5000, 6000, 7000 }, new[] { 4000 });
 
         // Writes a one-second silent wave (unless the path is "No Path") and a .ssf that names
         // it, in the layout Track1Btn_Click reads: interval 20 ms, the Offsets, and servo i with
