@@ -92,8 +92,8 @@ namespace ServoScribePlayer
             // AudioChk
             // 
             this.AudioChk.AutoSize = true;
-            this.AudioChk.Checked = true;
-            this.AudioChk.CheckState = System.Windows.Forms.CheckState.Checked;
+            this.AudioChk.Checked = false;
+            this.AudioChk.CheckState = System.Windows.Forms.CheckState.Unchecked;
             this.AudioChk.Location = new System.Drawing.Point(567, 33);
             this.AudioChk.Name = "AudioChk";
             this.AudioChk.Size = new System.Drawing.Size(76, 17);

@@ -91,6 +91,15 @@ namespace ServoScribePlayer
             if (dialog.ShowDialog() == DialogResult.OK)
             {
                 {
+                    // The new track replaces the old one: the timer is stopped so no tick indexes the
+                    // lists or touches the wave while the old audio is released and the lists emptied.
+                    timer1.Enabled = false;
+                    DisposeWave();
+                    foreach (List<int> list in new[] { WaveTime0, Servo0Pos, Servo1Pos, Servo2Pos, Servo3Pos, Servo4Pos,
+                        Servo5Pos, Servo6Pos, Servo7Pos, Servo8Pos, Servo9Pos, Servo10Pos, Servo11Pos, Servo12Pos, Servo13Pos,
+                        Servo14Pos, Servo15Pos, Servo16Pos, Servo17Pos, Servo18Pos, Servo19Pos, Servo20Pos, Servo21Pos,
+                        Servo22Pos, Servo23Pos })
+                        list.Clear();
                     FileToWrite = Path.GetFullPath(dialog.FileName);
                     Track1Lbl.Text = FileToWrite;
                     using (StreamReader file = new StreamReader(dialog.FileName))
@@ -489,8 +498,9 @@ namespace ServoScribePlayer
             loop1 = false;
             if (AudioChk.Checked)
             {
-                // Play resumes from the reader's current position. Stop rewinds it, so after Stop
-                // playback starts from the top.
+                // The reader is rewound first, so the pass starts from the top even after a pass
+                // that ran to the end without Stop.
+                TheWave.Position = 0;
                 OutputWave.Play();
             }
 
@@ -506,17 +516,16 @@ namespace ServoScribePlayer
 
         /// <summary>
         /// Runs every timer1.Interval milliseconds, which the loaded file sets. Each tick sends at
-        /// most one keyframe per servo. The next keyframe goes out only once the audio reader has
-        /// moved past its WaveTime0 entry. This keeps servo motion in step with playback instead of
-        /// with tick count.
+        /// most one keyframe per servo. With audio linked, the next keyframe goes out only once the
+        /// audio reader has moved past its WaveTime0 entry. This keeps servo motion in step with
+        /// playback instead of with tick count.
         /// </summary>
         private void timer1_Tick(object sender, EventArgs e)
         {
             if (AudioChk.Checked)
             {
-                // This is only refreshed when audio is linked. Without audio, WavePosition keeps
-                // whatever value it last had, and that value alone decides whether keyframes
-                // advance.
+                // This is only refreshed when audio is linked. Without audio, WavePosition is not
+                // used: each tick sends the next keyframe.
                 WavePosition = (int)TheWave.Position;
             }
 
@@ -536,13 +545,16 @@ namespace ServoScribePlayer
                     usc = null;
                 }
             }
+            // With no controller open yet, nothing is sent and the keyframe waits for a later tick.
+            if (usc == null)
+                return;
 
             // WavePosition is TheWave.Position, a byte offset into the wave data, so WaveTime0
             // values are compared as byte offsets. For example, an entry of 88200 fires once more
             // than 88200 bytes have been read. Steps counts down from WaveTime0.Count, and
             // indexing WaveTime0 relies on Steps staying above zero. When Steps hits zero in
             // single play, the timer keeps ticking but nothing more is sent.
-            if ((Steps > 0) && (WaveTime0[TimeTracker] < WavePosition))
+            if ((Steps > 0) && (!AudioChk.Checked || WaveTime0[TimeTracker] < WavePosition))
             {
                 // An empty servo list means the channel was not recorded, and it is never driven.
                 if (Servo0Pos.Count() != 0)
@@ -904,10 +916,12 @@ namespace ServoScribePlayer
                     {
                         // Rewind before Play. Otherwise the reader would still be past every
                         // timestamp, and all keyframes would fire on consecutive ticks.
-                        TheWave.Position = 0;
+                        if (TheWave != null)
+                            TheWave.Position = 0;
                         Steps = WaveTime0.Count;
                         TimeTracker = 0;
-                        OutputWave.Play();
+                        if (AudioChk.Checked)
+                            OutputWave.Play();
                     }
                 }
             }
@@ -961,6 +975,7 @@ namespace ServoScribePlayer
 
             if (AudioChk.Checked)
             {
+                TheWave.Position = 0;
                 OutputWave.Play();
             }
 

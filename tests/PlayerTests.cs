@@ -67,11 +67,11 @@ namespace ServoScribePlayer.Tests
                 Assert.Empty(Field<List<int>>(player, "Servo2Pos"));
                 Assert.True(Field<CheckBox>(player, "AudioChk").Checked);
                 Assert.NotNull(Field<WaveFileReader>(player, "TheWave"));
-            });
-            WithPlayer(player =>
-            {
+                // A second track replaces the first, and its audio.
                 LoadTrack(player, MakeTrack("No Path", new[] { 5000 }));
+                Assert.Equal(Offsets, Field<List<int>>(player, "WaveTime0"));
                 Assert.Equal(new[] { 5000 }, Field<List<int>>(player, "Servo0Pos"));
+                Assert.Empty(Field<List<int>>(player, "Servo1Pos"));
                 Assert.False(Field<CheckBox>(player, "AudioChk").Checked);
                 Assert.Null(Field<WaveFileReader>(player, "TheWave"));
             });
@@ -90,6 +90,28 @@ namespace ServoScribePlayer.Tests
                 Assert.Equal("Connected to #" + Serial + ".", Field<TextBox>(player, "LogtextBox").Text);
                 // 60000 bytes of audio, 0.34 s, lie between the first and the last keyframe.
                 Assert.True(sentAt[4] - sentAt[0] >= 200, "keyframes sent " + string.Join(", ", sentAt) + " ms after play");
+                // Played again without Stop, the audio starts over with the keyframes.
+                sentAt = ClickAndTime(player, "TestTrack1Btn", 2 * Pass.Length);
+                Assert.Equal(Pass.Concat(Pass), Sent);
+                Assert.True(sentAt[10] - sentAt[6] >= 200, "keyframes sent " + string.Join(", ", sentAt) + " ms after play");
+            });
+        }
+
+        [Fact]
+        public void TestPlay1_WaitsForTheControllerNamedInTheBox()
+        {
+            string track = ShowTrack();
+            WithPlayer(player =>
+            {
+                TextBox serial = Field<TextBox>(player, "SerialNumtextBox");
+                serial.Text = "00077777";
+                LoadTrack(player, track);
+                Click(player, "TestTrack1Btn");
+                Pump(300);
+                Assert.Empty(Sent);
+                serial.Text = Serial;
+                Pump(3000, () => Sent.Length >= 2);
+                Assert.Equal(Pass.Take(2), Sent.Take(2));
             });
         }
 
@@ -99,16 +121,22 @@ namespace ServoScribePlayer.Tests
             string track = MakeTrack("show.wav", new int[0], new[] { 4000 });
             WithPlayer(player =>
             {
-                LoadTrack(player, track);
-                string warning = null;
-                Answer(player, box =>
+                var warnings = new List<string>();
+                Action play = () =>
                 {
-                    warning = Field<string>(box, "msgbox_text");
-                    All(box).OfType<Button>().First(b => b.Text == "OK").PerformClick();
-                });
-                Click(player, "TestTrack1Btn");
+                    Answer(player, box =>
+                    {
+                        warnings.Add(Field<string>(box, "msgbox_text"));
+                        All(box).OfType<Button>().First(b => b.Text == "OK").PerformClick();
+                    });
+                    Click(player, "TestTrack1Btn");
+                };
+                play(); // before any track is loaded
+                Pump(200);
+                LoadTrack(player, track);
+                play();
                 Pump(3000, () => Sent.Length >= 3);
-                Assert.Equal("Servo 0 must be programmed for the entire synchronization", warning);
+                Assert.Equal(Enumerable.Repeat("Servo 0 must be programmed for the entire synchronization", 2), warnings);
                 Assert.Equal(Enumerable.Repeat(Target(1, 4000), 3), Sent);
             });
         }
@@ -125,6 +153,20 @@ namespace ServoScribePlayer.Tests
                 Assert.Equal(Pass.Concat(Pass.Take(2)), Sent.Take(Pass.Length + 2));
                 // The audio was rewound: the first keyframe waits for its 20000 bytes again.
                 Assert.True(sentAt[6] - sentAt[4] >= 50, "keyframes sent " + string.Join(", ", sentAt) + " ms after play");
+            });
+        }
+
+        [Fact]
+        public void Loop1_WithNoAudioSendsAKeyframeEachTick()
+        {
+            string track = MakeTrack("No Path", new[] { 5000, 6000, 7000 }, new[] { 4000 });
+            WithPlayer(player =>
+            {
+                LoadTrack(player, track);
+                Click(player, "Loop1Btn");
+                Pump(3000, () => Sent.Length >= Pass.Length + 2);
+                Click(player, "StopBtn1");
+                Assert.Equal(Pass.Concat(Pass.Take(2)), Sent.Take(Pass.Length + 2));
             });
         }
 
