@@ -159,7 +159,7 @@ namespace ServoScribePlayer.Tests
         [Fact]
         public void Loop1_WithNoAudioSendsAKeyframeEachTick()
         {
-            string track = MakeTrack("No Path", new[] { 5000, 6000, 7000 }, new[] { 4000 });
+            string track = ShowTrack("No Path");
             WithPlayer(player =>
             {
                 LoadTrack(player, track);
@@ -302,8 +302,8 @@ namespace ServoScribePlayer.Tests
             Click(player, "Track1Btn");
         }
 
-        // The track behind Pass.
-        static string ShowTrack() => MakeTrack("show.wav", new[] { 5000, 6000, 7000 }, new[] { 4000 });
+        // The track behind Pass, with a wave or with "No Path".
+        static string ShowTrack(string wave = "show.wav") => MakeTrack(wave, new[] { 5000, 6000, 7000 }, new[] { 4000 });
 
         // Writes a one-second silent wave (unless the path is "No Path") and a .ssf that names
         // it, in the layout Track1Btn_Click reads: interval 20 ms, the Offsets, and servo i with
