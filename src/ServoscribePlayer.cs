@@ -40,8 +40,8 @@ namespace ServoScribePlayer
         List<int> Servo22Pos = new List<int>();
         List<int> Servo23Pos = new List<int>();
 
-        string FullPath;
-        string FileToWrite;
+        string WavePath;
+        string TrackPath;
         bool loop1;
 
         int TimeTracker;
@@ -100,14 +100,14 @@ namespace ServoScribePlayer
                         Servo14Pos, Servo15Pos, Servo16Pos, Servo17Pos, Servo18Pos, Servo19Pos, Servo20Pos, Servo21Pos,
                         Servo22Pos, Servo23Pos })
                         list.Clear();
-                    FileToWrite = Path.GetFullPath(dialog.FileName);
-                    Track1Lbl.Text = FileToWrite;
+                    TrackPath = Path.GetFullPath(dialog.FileName);
+                    Track1Lbl.Text = TrackPath;
                     using (StreamReader file = new StreamReader(dialog.FileName))
                     {
                        // Audio linking is decided by the file's first line. It is cleared here and
                        // only set again when a path is present.
                        AudioChk.Checked = false;
-                      FullPath = file.ReadLine();
+                      WavePath = file.ReadLine();
                       string line1;
                         string line = file.ReadLine();
                         // Convert.ToInt16 limits the interval to 1..32767 ms. Timer.Interval
@@ -404,12 +404,12 @@ namespace ServoScribePlayer
                     }
                     // The literal "No Path" marks a file with no sound track. Any other first line
                     // is opened as a wave file, and a missing file throws here.
-                    if (FullPath != "No Path")
+                    if (WavePath != "No Path")
                     {
                         AudioChk.Checked = true;
                         // The reader is kept in TheWave so the timer can poll its byte position
                         // while DirectSoundOut plays it.
-                        TheWave = new NAudio.Wave.WaveFileReader(FullPath);
+                        TheWave = new NAudio.Wave.WaveFileReader(WavePath);
                         OutputWave = new NAudio.Wave.DirectSoundOut();
                         OutputWave.Init(new NAudio.Wave.WaveChannel32(TheWave)); // forces the channel wave to be 32 bit float signed
                     }
