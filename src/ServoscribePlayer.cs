@@ -12,7 +12,6 @@ namespace ServoScribePlayer
 {
     public partial class ServoscribePlayer : Form
     {
-        string Junkit;
         List<int> WaveTime0 = new List<int>();
 
         List<int> Servo0Pos = new List<int>();
@@ -117,7 +116,7 @@ namespace ServoScribePlayer
 
                         // Skip over the junk data
                         for (int i = 0; i < 48; i++)
-                            Junkit = file.ReadLine();
+                            file.ReadLine();
 
                         // Skip over Wave Data Track Header
                         line1 = file.ReadLine();
