@@ -6,7 +6,6 @@ using System.IO;
 
 using Pololu.UsbWrapper;
 using Pololu.Usc;
-using System.Media;
 
 namespace ServoScribePlayer
 {
